@@ -1,0 +1,80 @@
+using System;
+using System.Windows.Forms;
+using System.Diagnostics;
+
+
+namespace Nokia.RD.PlugIn
+{
+    public delegate void PlugInMenuMergerEventHandler(PlugInManager sender, PlugInItem plugInItemItem);
+
+    public abstract class PlugInMenuMerger
+    {
+        private PlugInManager m_plugInItemManager;
+
+        public PlugInMenuMerger(PlugInManager plugInItemManager)
+        {
+            m_plugInItemManager = plugInItemManager;
+
+            // Subscribing here means the manager's events reference this merger from construction
+            // on.
+            m_plugInItemManager.PlugInEnabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
+            m_plugInItemManager.PlugInDisabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
+        }
+
+        /// <summary>
+        /// Handlers are removed only when the finalizer runs, through new delegates to the same
+        /// methods.
+        /// </summary>
+        ~PlugInMenuMerger()
+        {
+            m_plugInItemManager.PlugInEnabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
+            m_plugInItemManager.PlugInDisabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
+        }
+
+        private void OnPlugInEnabled(PlugInManager sender, PlugInItem plugInItem)
+        {
+            try
+            {
+                // Only items marked for merging are added; others are ignored without error.
+                if (plugInItem.MergeIntoApplicationMenu)
+                {
+                    AddMenuItem(plugInItem);
+                }
+            }
+            catch (Exception exc)
+            {
+                string message = "Cannot add plug-in: " + plugInItem.Name + " to menu structur ";
+                message += "Reason: " + exc.Message;
+                Trace.WriteLine("Exception when activating plug-in: " + message);
+                // Failures are traced and rethrown wrapped in PlugInException, keeping the
+                // original as inner exception.
+                throw new PlugInException(message, exc);
+            }
+        }
+
+        private void OnPlugInDisabled(PlugInManager sender, PlugInItem plugInItem)
+        {
+            try
+            {
+                // Mirrors enabling: only merged items are removed from the menu.
+                if (plugInItem.MergeIntoApplicationMenu)
+                {
+                    RemoveMenuItem(plugInItem);
+                }
+            }
+            catch (Exception exc)
+            {
+                string message = "Cannot remove plug-in: " + plugInItem.Name + " from menu structur ";
+                message += "Reason: " + exc.Message;
+                Trace.WriteLine("Exception when deactivating plug-in: " + message);
+                throw new PlugInException(message, exc);
+            }
+        }
+
+        /// <summary>
+        /// Subclasses do the menu work; exceptions they throw surface as PlugInException.
+        /// </summary>
+        public abstract void AddMenuItem(PlugInItem plugInItemItem);
+        public abstract void RemoveMenuItem(PlugInItem plugInItemItem);
+    }
+}
