@@ -224,30 +224,14 @@ namespace Nokia.RD.PlugIn
 
             try
             {
-                XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.Load(plugInConfiguration);
-                // Takes the first PlugIns element anywhere in the file. If there is none, an empty
-                // Configuration with the requested name is created, so the load yields zero items
-                // instead of failing.
-                XmlNode plugIns = xmlDoc.SelectSingleNode("descendant::" + XmlTags.PlugIns);
-                if (plugIns == null)
-                {
-                    plugIns = xmlDoc.CreateElement(XmlTags.PlugIns);
-                    xmlDoc.LastChild.AppendChild(plugIns);
-                    XmlElement configurationNode = xmlDoc.CreateElement(XmlTags.Configuration);
-                    plugIns.AppendChild(configurationNode);
-                    XmlAttribute nameAttribute = xmlDoc.CreateAttribute(XmlTags.Name);
-                    nameAttribute.Value = configurationName;
-                    configurationNode.Attributes.Append(nameAttribute);
-                }
-                // The working document is replaced, keeping every configuration in the file, not
-                // only the requested one. Its root becomes the PlugIns element.
-                m_configurationXmlDocument.RemoveAll();
-                m_configurationXmlDocument.AppendChild(m_configurationXmlDocument.ImportNode(plugIns, true));
+                // Replaces the working document and adds the host application's plug-ins to it.
+                string hostWarning;
+                CopyApplicationPlugInInfoToConfiguration(plugInConfiguration, configurationName, out hostWarning);
                 XmlNodeList configurationNodes = m_configurationXmlDocument.SelectNodes("descendant::"
                                                 + XmlTags.PlugIns + "/" + XmlTags.Configuration
                                                 + "[@" + XmlTags.Name + "='" + configurationName + "']/" + XmlTags.PlugInItem);
                 AddPlugInConfiguration(configurationNodes, false, out warningDescription);
+                warningDescription = (hostWarning + "\n" + warningDescription).Trim();
             }
             catch (PlugInNoXmlConfigurationEntryException exc)
             {
@@ -749,6 +733,9 @@ namespace Nokia.RD.PlugIn
 
 			XmlDocument configDoc = new XmlDocument();
 			configDoc.Load(configurationFile);
+			// Takes the first PlugIns element anywhere in the file. If there is none, an empty
+			// Configuration with the requested name is created, so the load yields zero items
+			// instead of failing.
 			XmlNode root = configDoc.SelectSingleNode("descendant::" + XmlTags.PlugIns);
 			if (root == null)
 			{
@@ -760,6 +747,8 @@ namespace Nokia.RD.PlugIn
 				nameAttribute.Value = configurationName;
 				configurationNode.Attributes.Append(nameAttribute);
 			}
+			// The working document is replaced, keeping every configuration in the file, not
+			// only the requested one. Its root becomes the PlugIns element.
 			this.m_configurationXmlDocument.RemoveAll();
 			this.m_configurationXmlDocument.AppendChild(m_configurationXmlDocument.ImportNode(root, true));
 			root = this.m_configurationXmlDocument.SelectSingleNode("descendant::" + XmlTags.PlugIns + "/"

@@ -45,6 +45,22 @@ namespace Nokia.RD.PlugIn.Tests
         }
 
         [Fact]
+        public void HostApplicationPlugInsJoinTheLoadedConfiguration()
+        {
+            using (PlugInManager manager = new PlugInManager())
+            {
+                manager.HostApplicationPlugInConfiguration = new XmlTextReader(new StringReader(
+                    Config.Document("System", Config.Item(typeof(Starter), "<Enable>True</Enable>"))));
+                string warning;
+                manager.LoadConfiguration(Config.Reader(Config.Item(typeof(Calculator), "<Enable>True</Enable>")), "Test", out warning);
+
+                Assert.Equal(string.Empty, warning);
+                Assert.True(manager.PlugIns.Find(typeof(Calculator)).IsEnable);
+                Assert.True(manager.PlugIns.Find(typeof(Starter)).Active);
+            }
+        }
+
+        [Fact]
         public void AppendConfigurationKeepsSettingsOfConfiguredItems()
         {
             using (PlugInManager manager = Config.Load(Config.Item(typeof(Calculator), "<Enable>True</Enable><MenuGroup>Primary</MenuGroup>")))
