@@ -14,6 +14,8 @@ namespace Nokia.RD.PlugIn.Tests
                 Config.Item(typeof(ModalDialog), "<Enable>True</Enable>")))
             using (new WindowsFormsLauncher(main, manager))
             {
+                string error = null;
+                manager.PlugInLaunchError += delegate(PlugInManager sender, PlugInItem item, string description) { error = description; };
                 main.Show();
                 PlugInItem dialog = manager.PlugIns.Find(typeof(Dialog));
                 dialog.Active = true;
@@ -38,6 +40,7 @@ namespace Nokia.RD.PlugIn.Tests
                 PlugInItem calculator = manager.PlugIns.Find(typeof(Calculator));
                 calculator.Active = true;
                 Assert.True(calculator.HasInstance);
+                Assert.Null(error);
             }
         }
 

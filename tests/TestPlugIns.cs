@@ -112,7 +112,7 @@ namespace Nokia.RD.PlugIn.Tests
         {
             base.OnShown(e);
             Shown++;
-            Close();
+            BeginInvoke(new MethodInvoker(Close));
         }
     }
 
