@@ -31,10 +31,10 @@ namespace Nokia.RD.PlugIn.Tests
                 Assert.Same(main, wrapper.Owner);
                 Assert.Equal("Viewer", wrapper.Text);
 
-                ModalDialog.Shown = 0;
+                ModalDialog.TimesShown = 0;
                 PlugInItem modal = manager.PlugIns.Find(typeof(ModalDialog));
                 modal.Active = true;
-                Assert.Equal(1, ModalDialog.Shown);
+                Assert.Equal(1, ModalDialog.TimesShown);
                 Assert.False(modal.Active);
 
                 PlugInItem calculator = manager.PlugIns.Find(typeof(Calculator));

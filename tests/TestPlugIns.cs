@@ -106,12 +106,12 @@ namespace Nokia.RD.PlugIn.Tests
     [PlugIn(VisualStyle = PlugInVisualStyle.ModalDialog)]
     public class ModalDialog : Form
     {
-        public static int Shown;
+        public static int TimesShown;
 
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            Shown++;
+            TimesShown++;
             BeginInvoke(new MethodInvoker(Close));
         }
     }
