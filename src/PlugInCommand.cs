@@ -83,6 +83,7 @@ namespace Nokia.RD.PlugIn
                     // Name may still be unset here if the failure came before it was assigned.
                     Trace.WriteLine("Error constructing PlugInCommand: " + Name + ". "
                                     + aEx.ToString());
+                    throw;
                 }
             }
             else

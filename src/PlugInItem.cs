@@ -587,6 +587,11 @@ namespace Nokia.RD.PlugIn
             get
             {
                 FileStream[] streams = this.PlugInType.Assembly.GetFiles();
+                // Only the file names are read, so the streams are closed at once.
+                foreach (FileStream stream in streams)
+                {
+                    stream.Close();
+                }
                 if (streams.Length > 0)
                 {
                     return streams[0].Name;
@@ -609,6 +614,11 @@ namespace Nokia.RD.PlugIn
             get
             {
                 FileStream[] streams = this.PlugInType.Assembly.GetFiles();
+                // Only the file names are read, so the streams are closed at once.
+                foreach (FileStream stream in streams)
+                {
+                    stream.Close();
+                }
                 if (streams.Length > 0)
                 {
                     // Prefix comparison made case-insensitive through ToLower. Throws
@@ -636,7 +646,12 @@ namespace Nokia.RD.PlugIn
                 try
                 {
                     FileStream[] streams = this.PlugInType.Assembly.GetFiles();
-                   
+                    // Only the file names are read, so the streams are closed at once.
+                    foreach (FileStream stream in streams)
+                    {
+                        stream.Close();
+                    }
+
                     if (streams.Length > 0)
                     {
                         string plugInScanPath = this.PlugInManager.PlugInScanPath.ToLower();
@@ -2033,8 +2048,7 @@ namespace Nokia.RD.PlugIn
         public override bool Equals(object obj)
         {
             // No == operator is declared, so this is reference equality. Null or a non-PlugInItem
-            // throws ArgumentException instead of returning false. Otherwise items match on Name
-            // and PlugInType.
+            // is not equal. Otherwise items match on Name and PlugInType.
             if (this == obj)
             {
                 return true;
@@ -2043,7 +2057,7 @@ namespace Nokia.RD.PlugIn
             PlugInItem plugInItem = obj as PlugInItem;
             if (plugInItem == null)
             {
-                throw new ArgumentException("Object is null or not a PlugInItem");
+                return false;
             }
             if (this.Name == plugInItem.Name && this.PlugInType == plugInItem.PlugInType)
             {
@@ -2057,7 +2071,8 @@ namespace Nokia.RD.PlugIn
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal items share their PlugInType.
+            return PlugInType.GetHashCode();
         }
 
         public override string ToString()

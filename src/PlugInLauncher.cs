@@ -182,9 +182,9 @@ namespace Nokia.RD.PlugIn
 
                 String innerMostMessage = string.Empty;
 
-                // Only wrapped exceptions supply the reported text, and only down to two levels. A
+                // Wrapped exceptions supply the reported text, down to two levels. A
                 // PlugInException thrown directly, such as from the unsupported-style defaults
-                // below, has no inner exception and is reported as "None". An error wrapped three
+                // below, has no inner exception and reports its own message. An error wrapped three
                 // deep reports the message of the second level.
                 if (e.InnerException != null)
                 {
@@ -199,7 +199,7 @@ namespace Nokia.RD.PlugIn
                 }
                 else
                 {
-                    innerMostMessage = "None";
+                    innerMostMessage = e.Message;
                 }
 
                 m_plugInManager.FirePlugInLaunchError(plugInItem, innerMostMessage);
@@ -220,8 +220,7 @@ namespace Nokia.RD.PlugIn
         /// <param name="plugInItem"></param>
         protected virtual void StartModelessDialog(PlugInItem plugInItem)
         {
-            // StartPlugIn catches this, switches the item off and reports "None", since there is
-            // no inner exception.
+            // StartPlugIn catches this, switches the item off and reports this message.
             throw new PlugInException(
                 "Cannot launch Plug-in: " +
                 plugInItem.Name +
@@ -281,10 +280,8 @@ namespace Nokia.RD.PlugIn
         /// <param name="plugInItem">The plugin to launch</param>
         protected virtual void StartNoneVisualPlugIn(PlugInItem plugInItem)
         {
-            // This reads the item's own CreationMode rather than GetCreationMode, so a
-            // DefaultBehaviour item takes the single-instance branch without asking
-            // GetDefaultCreationMode.
-            if (plugInItem.CreationMode == NPIA.PlugInCreationMode.MultipleInstances)
+            // A DefaultBehaviour item takes the creation mode that GetDefaultCreationMode gives.
+            if (GetCreationMode(plugInItem) == NPIA.PlugInCreationMode.MultipleInstances)
             {
                 plugInItem.CreateInstance();
             }

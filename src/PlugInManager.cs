@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Text;
 using System.Reflection;
@@ -197,8 +198,14 @@ namespace Nokia.RD.PlugIn
             XmlTextReader config = new XmlTextReader(configurationFileName);
             // With no resolver, external DTDs and entities referenced by the file are not fetched.
             config.XmlResolver = null;
-            LoadConfiguration(config, configurationName, out errorDescription);
-            config.Close();
+            try
+            {
+                LoadConfiguration(config, configurationName, out errorDescription);
+            }
+            finally
+            {
+                config.Close();
+            }
         }
 
         /// <summary>
@@ -282,7 +289,8 @@ namespace Nokia.RD.PlugIn
 
 			PlugInCollection collection = new PlugInCollection(this);
 
-			foreach(XmlElement configuration in configurationNodes)
+			// The nodes are copied first, since a failing item is removed from its document below.
+			foreach(XmlElement configuration in configurationNodes.Cast<XmlNode>().ToList())
 			{
 				try
 				{
@@ -522,7 +530,7 @@ namespace Nokia.RD.PlugIn
         {
             // The assembly name is resolved next to the file of this manager's own assembly. The
             // last type whose full name matches is used.
-            string assemblyPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetFiles()[0].Name), assemblyName);
+            string assemblyPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), assemblyName);
             Assembly assembly = Assembly.LoadFrom(assemblyPath);
             Type[] types = assembly.GetTypes();
             Type type = null;
@@ -678,7 +686,7 @@ namespace Nokia.RD.PlugIn
 
                 if (!Path.IsPathRooted(searchPath))
                 {
-                    path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetFiles()[0].Name), searchPath);
+                    path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), searchPath);
                 }
                 else
                     path = searchPath;

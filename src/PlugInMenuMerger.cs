@@ -7,7 +7,7 @@ namespace Nokia.RD.PlugIn
 {
     public delegate void PlugInMenuMergerEventHandler(PlugInManager sender, PlugInItem plugInItemItem);
 
-    public abstract class PlugInMenuMerger
+    public abstract class PlugInMenuMerger : IDisposable
     {
         private PlugInManager m_plugInItemManager;
 
@@ -16,17 +16,23 @@ namespace Nokia.RD.PlugIn
             m_plugInItemManager = plugInItemManager;
 
             // Subscribing here means the manager's events reference this merger from construction
-            // on.
+            // on, until Dispose detaches the handlers.
             m_plugInItemManager.PlugInEnabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
             m_plugInItemManager.PlugInDisabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
         }
 
-        /// <summary>
-        /// Handlers are removed only when the finalizer runs, through new delegates to the same
-        /// methods.
-        /// </summary>
         ~PlugInMenuMerger()
         {
+            Dispose();
+        }
+
+        /// <summary>
+        /// Removes the handlers through new delegates to the same methods, so the menu is no longer
+        /// changed.
+        /// </summary>
+        public void Dispose()
+        {
+            GC.SuppressFinalize(this);
             m_plugInItemManager.PlugInEnabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
             m_plugInItemManager.PlugInDisabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
         }

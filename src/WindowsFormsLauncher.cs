@@ -84,7 +84,8 @@ namespace Nokia.RD.PlugIn
         protected override void StartModalDialog(PlugInItem plugInItem)
         {
             // A modal dialog always gets a new instance, whatever its creation mode.
-            Form form = TryMakeForm(plugInItem, plugInItem.CreateInstance()); 
+            object instance = plugInItem.CreateInstance();
+            Form form = TryMakeForm(plugInItem, instance); 
             if (form != null) 
             {
                 // CenterParent centres the dialog on the owner passed to ShowDialog.
@@ -92,6 +93,12 @@ namespace Nokia.RD.PlugIn
                 
                 // NOTE: Form.Showdialog is modal by default
                 form.ShowDialog(MainApplicationForm);
+                // A closed modal form is not disposed by itself; a wrapper of a control is
+                // disposed here, while the instance is disposed through the plug-in item.
+                if (form != instance)
+                {
+                    form.Dispose();
+                }
             }
             else
             {
@@ -138,13 +145,13 @@ namespace Nokia.RD.PlugIn
                 IDisposable disposable = plugInItem.Instance as IDisposable;
                 // Only disposable instances not owned by the hosting application are closed here;
                 // a control's wrapper form is found through its Parent, and a plug-in that is
-                // itself a Form is not closed by this method.
+                // itself a Form is closed directly.
                 if (disposable != null && !plugInItem.IsOwnedByHostingApplication)
                 {
                     Control control = plugInItem.Instance as Control;
                     if (control != null)
                     {
-                        Form parentForm = control.Parent as Form;
+                        Form parentForm = (control as Form) ?? (control.Parent as Form);
                         if (parentForm != null)
                         {
                             // The Closed handler is detached first, so closing here does not also
@@ -175,11 +182,12 @@ namespace Nokia.RD.PlugIn
                     // already inside an open window keeps its existing form.
                     if ((form == null) || form.IsDisposed)
                     {    
-                        // A disposed control cannot be re-hosted, so a fresh instance is made for
-                        // the new window.
+                        // A disposed control cannot be re-hosted, so a fresh instance takes its
+                        // place for the new window.
                         if (control.IsDisposed)
                         {
-                            control = plugInItem.CreateInstance() as Control;
+                            plugInItem.DisposeInstance(plugInItem.FindInstanceData(plugIn));
+                            plugIn = control = plugInItem.CreateInstance() as Control;
                         }
 
                         form = new Form(); 
@@ -210,11 +218,12 @@ namespace Nokia.RD.PlugIn
             }
             else
             {
-                // A single-instance form that was closed is disposed, so a new one is created
+                // A single-instance form that was closed is disposed, so a new one takes its place
                 // before it is shown again.
                 if ((form.IsDisposed))
                 {
-                    form = plugInItem.CreateInstance() as Form;
+                    plugInItem.DisposeInstance(plugInItem.FindInstanceData(plugIn));
+                    plugIn = form = plugInItem.CreateInstance() as Form;
                 }
                 if ((form.Text == null) || (form.Text == String.Empty))
                 {
@@ -312,11 +321,11 @@ namespace Nokia.RD.PlugIn
             {
                 visualStyle = PlugInVisualStyle.None ;
             }
-            else if (plugInItem.PlugInType.BaseType.IsAssignableFrom(typeof(UserControl)))
+            else if (typeof(UserControl).IsAssignableFrom(plugInItem.PlugInType.BaseType))
             {
                 visualStyle = PlugInVisualStyle.Embedded; 
             }
-            else if (plugInItem.PlugInType.BaseType.IsAssignableFrom(typeof(Form)))
+            else if (typeof(Form).IsAssignableFrom(plugInItem.PlugInType.BaseType))
             {
                 visualStyle = PlugInVisualStyle.ModelessDialog; 
             }

@@ -14,9 +14,9 @@ namespace Nokia.RD.PlugIn.Tests
         public void LoadConfigurationFromFileAppliesSettingsAndEnablesDependencies()
         {
             string file = Config.TempFile(Config.Document("Test",
+                "<PlugInItem Assembly='Nokia.RD.PlugIn.Tests.dll' Class='Nokia.RD.PlugIn.Tests.Missing' Name='Lost'><Enable>True</Enable></PlugInItem>",
                 Config.Item(typeof(Calculator), "<Enable>False</Enable><MenuPath>Tools</MenuPath><MenuGroup>Maths</MenuGroup><Visibility>Enabled</Visibility>"),
-                Config.Item(typeof(Viewer), "<Enable>True</Enable><AutoStart>True</AutoStart><VisualStyle>None</VisualStyle>"),
-                "<PlugInItem Assembly='Nokia.RD.PlugIn.Tests.dll' Class='Nokia.RD.PlugIn.Tests.Missing' Name='Lost'><Enable>True</Enable></PlugInItem>"));
+                Config.Item(typeof(Viewer), "<Enable>True</Enable><AutoStart>True</AutoStart><VisualStyle>None</VisualStyle>")));
             using (PlugInManager manager = new PlugInManager())
             {
                 string warning;

@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using Nokia.RD.PlugIn.Attributes;
 using Xunit;
 
 namespace Nokia.RD.PlugIn.Tests
@@ -44,6 +45,40 @@ namespace Nokia.RD.PlugIn.Tests
             }
         }
 
+        /// <summary>
+        /// An application's launcher that creates a new instance on each launch by default.
+        /// </summary>
+        class MultipleInstancesLauncher : WindowsFormsLauncher
+        {
+            public MultipleInstancesLauncher(Form main, PlugInManager manager) : base(main, manager)
+            {
+            }
+
+            protected override PlugInCreationMode GetDefaultCreationMode(PlugInItem plugInItem)
+            {
+                return PlugInCreationMode.MultipleInstances;
+            }
+        }
+
+        [Fact]
+        public void DefaultStyleFollowsTheBaseClassAndDefaultCreationModeTheLauncher()
+        {
+            using (Form main = new Form())
+            using (PlugInManager manager = Config.Load(Config.Item(typeof(Ticker), "<Enable>True</Enable>"),
+                Config.Item(typeof(SubDialog), "<Enable>True</Enable>")))
+            using (new MultipleInstancesLauncher(main, manager))
+            {
+                PlugInItem ticker = manager.PlugIns.Find(typeof(Ticker));
+                ticker.Active = true;
+                ticker.Active = true;
+                Assert.Equal(2, ticker.Instances.Count);
+
+                PlugInItem dialog = manager.PlugIns.Find(typeof(SubDialog));
+                dialog.Active = true;
+                Assert.True(((Form)dialog.Instance).Visible);
+            }
+        }
+
         [Fact]
         public void PlugInThatCannotBeLaunchedIsSwitchedOffAndReported()
         {
@@ -57,7 +92,7 @@ namespace Nokia.RD.PlugIn.Tests
                 manager.PlugIns[0].Active = true;
 
                 Assert.False(manager.PlugIns[0].Active);
-                Assert.Equal("NoWindow: None", error);
+                Assert.Equal("NoWindow: Cannot launch Plug-in: NoWindow as Modeless dialog. Plug-in doesn't inherit from System.Windows.Form", error);
             }
         }
 
@@ -101,7 +136,7 @@ namespace Nokia.RD.PlugIn.Tests
         {
             using (Form main = new Form())
             using (PlugInManager manager = Config.Load(Config.Item(typeof(Calculator), "<Enable>True</Enable>"),
-                Config.Item(typeof(Viewer), "<Enable>True</Enable>")))
+                Config.Item(typeof(Viewer), "<Enable>True</Enable>"), Config.Item(typeof(Dialog), "<Enable>True</Enable>")))
             using (new WindowsFormsLauncher(main, manager))
             {
                 PlugInItem item = manager.PlugIns.Find(typeof(Viewer));
@@ -120,6 +155,23 @@ namespace Nokia.RD.PlugIn.Tests
                 Assert.True(viewer.IsDisposed);
                 Assert.False(item.HasInstance);
                 Assert.Equal("kept", item.ConfigurationXml.SelectSingleNode("CustomSettings").InnerText);
+
+                PlugInItem dialog = manager.PlugIns.Find(typeof(Dialog));
+                dialog.Active = true;
+                Form first = (Form)dialog.Instance;
+                dialog.Active = false;
+                Assert.True(first.IsDisposed);
+                dialog.Active = true;
+                Form second = (Form)dialog.Instance;
+                Assert.True(second.Visible);
+                Assert.Same(second, ((PlugInInstanceData)second.Tag).Instance);
+                dialog.Active = false;
+                Assert.True(second.IsDisposed);
+
+                dialog.Active = true;
+                ((Form)dialog.Instance).Close();
+                Assert.False(dialog.Active);
+                Assert.False(dialog.HasInstance);
             }
         }
     }

@@ -90,6 +90,8 @@ namespace Nokia.RD.PlugIn.Tests
                 calculator.Enable();
                 manager.PlugIns.Find(typeof(Dialog)).Enable();
                 calculator.Disable(false);
+                merger.Dispose();
+                calculator.Enable();
 
                 Assert.Equal(new[] { "+Calculate", "-Calculate" }, merger.Calls);
             }

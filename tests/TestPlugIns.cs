@@ -103,6 +103,16 @@ namespace Nokia.RD.PlugIn.Tests
     {
     }
 
+    [PlugIn]
+    public class SubDialog : Dialog
+    {
+    }
+
+    [PlugIn]
+    public class Ticker : System.ComponentModel.Component
+    {
+    }
+
     [PlugIn(VisualStyle = PlugInVisualStyle.ModalDialog)]
     public class ModalDialog : Form
     {
