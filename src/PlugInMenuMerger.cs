@@ -5,20 +5,20 @@ using System.Diagnostics;
 
 namespace Nokia.RD.PlugIn
 {
-    public delegate void PlugInMenuMergerEventHandler(PlugInManager sender, PlugInItem plugInItemItem);
+    public delegate void PlugInMenuMergerEventHandler(PlugInManager sender, PlugInItem plugInItem);
 
     public abstract class PlugInMenuMerger : IDisposable
     {
-        private PlugInManager m_plugInItemManager;
+        private PlugInManager m_plugInManager;
 
-        public PlugInMenuMerger(PlugInManager plugInItemManager)
+        public PlugInMenuMerger(PlugInManager plugInManager)
         {
-            m_plugInItemManager = plugInItemManager;
+            m_plugInManager = plugInManager;
 
             // Subscribing here means the manager's events reference this merger from construction
             // on, until Dispose detaches the handlers.
-            m_plugInItemManager.PlugInEnabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
-            m_plugInItemManager.PlugInDisabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
+            m_plugInManager.PlugInEnabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
+            m_plugInManager.PlugInDisabled += new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
         }
 
         ~PlugInMenuMerger()
@@ -33,8 +33,8 @@ namespace Nokia.RD.PlugIn
         public void Dispose()
         {
             GC.SuppressFinalize(this);
-            m_plugInItemManager.PlugInEnabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
-            m_plugInItemManager.PlugInDisabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
+            m_plugInManager.PlugInEnabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInEnabled);
+            m_plugInManager.PlugInDisabled -= new PlugInManager.PlugInManagerEventHandler(OnPlugInDisabled);
         }
 
         private void OnPlugInEnabled(PlugInManager sender, PlugInItem plugInItem)
@@ -80,7 +80,7 @@ namespace Nokia.RD.PlugIn
         /// <summary>
         /// Subclasses do the menu work; exceptions they throw surface as PlugInException.
         /// </summary>
-        public abstract void AddMenuItem(PlugInItem plugInItemItem);
-        public abstract void RemoveMenuItem(PlugInItem plugInItemItem);
+        public abstract void AddMenuItem(PlugInItem plugInItem);
+        public abstract void RemoveMenuItem(PlugInItem plugInItem);
     }
 }
