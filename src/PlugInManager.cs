@@ -37,27 +37,27 @@ namespace Nokia.RD.PlugIn
         /// </summary>
         private string _ScanErrorInfo = "";
         /// <summary>
-        /// The m_hosting configuration reader
+        /// The host application's plug-in configuration reader
         /// </summary>
         private XmlTextReader m_hostApplicationPlugInConfiguration;
         /// <summary>
-        /// The plug in scan path
+        /// The plug-in scan path
         /// </summary>
         private string m_plugInScanPath = "PlugIns";
         /// <summary>
-        /// The m_plug in search paths
+        /// The plug-in search paths
         /// </summary>
         private StringCollection m_plugInSearchPaths = new StringCollection();
         /// <summary>
-        /// The m_configuration XML document
+        /// The working configuration XML document
         /// </summary>
         private XmlDocument m_configurationXmlDocument = new XmlDocument();
         /// <summary>
-        /// The m_plug in collection
+        /// The plug-in collection
         /// </summary>
         private PlugInCollection m_plugInCollection;
 		/// <summary>
-		/// The m_is disposing
+		/// Whether the plug-ins have been disposed
 		/// </summary>
         private bool m_isDisposing = false;
 
@@ -486,10 +486,10 @@ namespace Nokia.RD.PlugIn
             // Two passes: the first sizes the array, the second copies each plug-in's commands at
             // a running offset. For example, with 2 and 3 commands the array has 5 entries, and
             // the second set starts at index 2.
-            int noCommands = 0;
+            int commandCount = 0;
             for ( int i = 0; i < PlugIns.Count; i ++ )
-                noCommands += PlugIns[i].Commands.Length;
-            PlugInCommand[] commands = new PlugInCommand[noCommands];
+                commandCount += PlugIns[i].Commands.Length;
+            PlugInCommand[] commands = new PlugInCommand[commandCount];
             int p = 0;
             for (int n = 0; n<PlugIns.Count; n++)
             {
@@ -618,8 +618,8 @@ namespace Nokia.RD.PlugIn
                     // something may be wrong with the assembly itself,
                     // again we can simply skip those.
 					this._ScanError = true;
-                    string otherPlugIn = "Error scanning file: " + assemblyFilename + ".\nError: " + exc.Message;
-					_ScanErrorInfo += otherPlugIn;
+                    string errorMessage = "Error scanning file: " + assemblyFilename + ".\nError: " + exc.Message;
+					_ScanErrorInfo += errorMessage;
                     _ScanErrorInfo += "\n\n";
                     System.Diagnostics.Trace.WriteLine("Error scanning file: " + assemblyFilename + ". Error: " + exc.ToString());
                     //plug-ins that reference any of this assemblies functionality may not function in their current form
@@ -721,13 +721,13 @@ namespace Nokia.RD.PlugIn
 			}
 			else if (plugInObjects.Length > 1)
 			{
-				StringBuilder name = new StringBuilder("");
-				name.Append("There can only be 1 ");
-				name.Append(typeof(PlugInAttribute).Name);
-				name.Append(" attribute in class ");
-				name.Append(plugInType.Name);
-				System.Diagnostics.Trace.WriteLine(name);
-				throw new PlugInException(name.ToString());
+				StringBuilder message = new StringBuilder("");
+				message.Append("There can only be 1 ");
+				message.Append(typeof(PlugInAttribute).Name);
+				message.Append(" attribute in class ");
+				message.Append(plugInType.Name);
+				System.Diagnostics.Trace.WriteLine(message);
+				throw new PlugInException(message.ToString());
 			}
 			else
 			{
@@ -768,8 +768,8 @@ namespace Nokia.RD.PlugIn
 				{
 					XmlDocument otherConfigDoc = new XmlDocument();
 					otherConfigDoc.Load(m_hostApplicationPlugInConfiguration);
-					XmlElement root2 = otherConfigDoc.DocumentElement;
-					XmlNodeList otherPlugInItems = root2.SelectNodes("PlugIns/Configuration/PlugInItem");
+					XmlElement hostRoot = otherConfigDoc.DocumentElement;
+					XmlNodeList otherPlugInItems = hostRoot.SelectNodes("PlugIns/Configuration/PlugInItem");
 
 					foreach(XmlNode itemNode in otherPlugInItems)
 					{
@@ -778,9 +778,9 @@ namespace Nokia.RD.PlugIn
 
 						if(plugInFiles.Length > 0)
 						{
-							XmlElement root3 = this.m_configurationXmlDocument.DocumentElement;
+							XmlElement plugInsRoot = this.m_configurationXmlDocument.DocumentElement;
 
-							XmlNode systemPlugInListing = root3.SelectSingleNode("PlugInItem[attribute::Assembly='"
+							XmlNode systemPlugInListing = plugInsRoot.SelectSingleNode("PlugInItem[attribute::Assembly='"
 								+ fileNameAttribute.Value+ "']");
 
 							if(systemPlugInListing == null)
