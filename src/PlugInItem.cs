@@ -504,7 +504,7 @@ namespace Nokia.RD.PlugIn
         //-------------------------------------------------------------------
         #endregion
         //-------------------------------------------------------------------
-        #region Property : DisposeSingleInstancePlugInOnUIDispose
+        #region Property : DisposeSingleInstancePlugInOnUIClose
 
         /// <summary>
         /// Dispose plugin instances when UI i closed in Siden. If the HostingApplication have its own extensions of the plugin instances list, this flag is useful.
@@ -1128,7 +1128,7 @@ namespace Nokia.RD.PlugIn
         }
         #endregion
         //-------------------------------------------------------------------
-        #region Property : DependsOnThisThis
+        #region Property : DependsOnThis
         /// <summary>
         /// Gets a list of plug-ins that depends on this plug-in
         /// </summary>
@@ -1136,7 +1136,7 @@ namespace Nokia.RD.PlugIn
         {
             get
             {
-                PlugInCollection myback = new PlugInCollection(this.m_plugInManager);
+                PlugInCollection dependants = new PlugInCollection(this.m_plugInManager);
 
                 // Reads Dependencies of every plug-in. This builds their lists on first use and
                 // can scan the plug-in directory or throw PlugInException.
@@ -1144,10 +1144,10 @@ namespace Nokia.RD.PlugIn
                 {
                     if (this.m_plugInManager.PlugIns[i].Dependencies.Contains(this))
                     {
-                        myback.Add(this.m_plugInManager.PlugIns[i]);
+                        dependants.Add(this.m_plugInManager.PlugIns[i]);
                     }
                 }
-                return myback;
+                return dependants;
             }
         }
         #endregion
@@ -1272,7 +1272,7 @@ namespace Nokia.RD.PlugIn
         }
         #endregion
         //-------------------------------------------------------------------
-        #region Property : CanBeEnabled
+        #region Property : CanBeEnabledDisabledByUser
 
         public bool CanBeEnabledDisabledByUser
         {
@@ -1441,7 +1441,7 @@ namespace Nokia.RD.PlugIn
 
         #endregion
         //-------------------------------------------------------------------                
-        #region Property : InstanceNameAppendNumber
+        #region Property : InstanceNameNumber
         /// <summary>
         /// Returns a string with the number of the instance to be appended to plug-in instance name.
         /// </summary>
@@ -1449,15 +1449,15 @@ namespace Nokia.RD.PlugIn
         {
             get
             {
-                string myback = "";
+                string numberSuffix = "";
                 // No suffix for the first instance or a single-instance plug-in. After the second
                 // instance is created the counter is 2 and the suffix is " 2".
                 if ((creatingInstanceNumber > 1)
                     && (GetCreationMode() == PlugInCreationMode.MultipleInstances))
                 {
-                    myback = " " + creatingInstanceNumber.ToString();
+                    numberSuffix = " " + creatingInstanceNumber.ToString();
                 }
-                return myback;
+                return numberSuffix;
             }
         }
         #endregion
