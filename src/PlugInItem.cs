@@ -1916,7 +1916,7 @@ namespace Nokia.RD.PlugIn
                     // in the XmlElement branch.
                     if (parameterInfos[i].ParameterType.IsAssignableFrom(typeof(CustomPlugInSettings)))
                     {
-                        plugIn = new PlugInItem(this.PlugInManager, new CustomPlugInSettings((XmlElement)CreateCustomSettingsXmlElement()), false);
+                        plugIn = new PlugInItem(this.PlugInManager, new CustomPlugInSettings(CreateCustomSettingsXmlElement()), false);
                     }
                     else if (parameterInfos[i].ParameterType.IsAssignableFrom(typeof(XmlElement)))
                     {
