@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using NPIA = global::Nokia.RD.PlugIn.Attributes;
-using ConditionalAttribute = System.Diagnostics.ConditionalAttribute;
 
 namespace Nokia.RD.PlugIn
 {
