@@ -50,11 +50,11 @@ namespace Nokia.RD.PlugIn
                 }
             }
 
-            UserControl form = TryMakeUserControl(plugInItem, plugIn);
-            if (form != null)
+            UserControl userControl = TryMakeUserControl(plugInItem, plugIn);
+            if (userControl != null)
             {
                 // The control is added on every call, with no check that it is already hosted.
-                m_hostingControl.Controls.Add(form);
+                m_hostingControl.Controls.Add(userControl);
             }
             else throw new PlugInException("Cannot launch Plug-in: " + plugInItem.Name + " as View.");
         }
