@@ -220,7 +220,7 @@ namespace Nokia.RD.PlugIn
             {
                 // A single-instance form that was closed is disposed, so a new one takes its place
                 // before it is shown again.
-                if ((form.IsDisposed))
+                if (form.IsDisposed)
                 {
                     plugInItem.DisposeInstance(plugInItem.FindInstanceData(plugIn));
                     plugIn = form = plugInItem.CreateInstance() as Form;
